@@ -224,9 +224,7 @@ namespace AudioCompareMerge
                 // only its own increment.
                 int v = m_mouseDownPoint.X - e.X;
                 m_mouseDownPoint.X = e.X;
-                // Setting a value outside the scroll bar's Minimum..Maximum range throws
-                // ArgumentOutOfRangeException.
-                m_scrollBar.Value += v;
+                m_scrollBar.Value = Math.Max(m_scrollBar.Minimum, Math.Min(m_scrollBar.Maximum, m_scrollBar.Value + v));
                 if (_UpdateSamples != null)
                 {
                     _UpdateSamples();

@@ -68,13 +68,16 @@ namespace AudioCompareMerge.Tests
         }
 
         [Fact]
-        public void DragScrolls()
+        public void DragScrollsAndStopsAtStart()
         {
             this.OpenTwo();
             this.Mouse("OnMouseDown", MouseButtons.Left, 100);
             this.Mouse("OnMouseMove", MouseButtons.Left, 60);
             Assert.Equal(40, this.m_form.m_scrollBar.Value);
             Assert.Equal(40, this.m_form.m_preview.m_samples[0][0]);
+            this.Mouse("OnMouseMove", MouseButtons.Left, 200);
+            Assert.Equal(0, this.m_form.m_scrollBar.Value);
+            Assert.Equal(0, this.m_form.m_preview.m_samples[0][0]);
         }
 
         [Fact]
