@@ -122,25 +122,19 @@ namespace AudioCompareMerge
             this.CloseTracks();
             string rejected = "";
             int count = 0;
+            int length = 0;
             for (int i = 0; i < filenames.Length && count < 3; i++)
             {
                 wavLoader track = new wavLoader(filenames[i]);
                 if (track.ReadHeader())
                 {
                     this.m_tracks[count++] = track;
+                    length = Math.Max(length, track.Length);
                 }
                 else
                 {
                     track.Dispose();
                     rejected += filenames[i] + "\n";
-                }
-            }
-            int length = 0;
-            foreach (wavLoader track in this.m_tracks)
-            {
-                if (track != null)
-                {
-                    length = Math.Max(length, track.Length);
                 }
             }
             this.m_scrollBar.Value = 0;
