@@ -191,12 +191,14 @@ namespace AudioCompareMerge
         }
 
         /// <summary>
-        /// Writes track 1's header, track 1 up to the splice point (the scroll position), then
-        /// track 2 from the splice point plus its shift to its end, and sets both size fields.
+        /// Writes track 1's header (all before its samples), track 1 up to the splice point (the
+        /// scroll position), then track 2 from the splice point plus its shift to its end, and
+        /// sets both size fields.
         /// </summary>
         internal void SaveMerged(string filename)
         {
-            byte[] header = new byte[44];
+            int offset = (int)this.m_tracks[0].m_dataOffset;
+            byte[] header = new byte[offset];
             using (FileStream source = File.OpenRead(this.m_tracks[0].Filename))
             {
                 source.Read(header, 0, header.Length);
@@ -210,8 +212,8 @@ namespace AudioCompareMerge
                 this.m_tracks[1].CopyToStream(fs, start, (int)(this.m_tracks[1].Length - start));
                 fs.Seek(4, SeekOrigin.Begin);
                 fs.Write(BitConverter.GetBytes((uint)(fs.Length - 8)), 0, 4);
-                fs.Seek(40, SeekOrigin.Begin);
-                fs.Write(BitConverter.GetBytes((uint)(fs.Length - 44)), 0, 4);
+                fs.Seek(offset - 4, SeekOrigin.Begin);
+                fs.Write(BitConverter.GetBytes((uint)(fs.Length - offset)), 0, 4);
             }
         }
 

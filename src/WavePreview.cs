@@ -107,10 +107,9 @@ namespace AudioCompareMerge
                 {
                     Rectangle r = this.ClientRectangle;
                     int height = r.Height;
-                    // The loop bound comes from m_samples[0], so difference marks assume the first
-                    // curve is loaded and every other loaded curve is at least as long; column j
-                    // is also the pixel x.
-                    for (int j = 1; j < m_samples[0].Length; j++)
+                    // The loop bound comes from the first loaded curve, so difference marks assume
+                    // every other loaded curve is at least as long; column j is also the pixel x.
+                    for (int j = 1; j < (m_samples[0] ?? m_samples[1] ?? m_samples[2]).Length; j++)
                     {
                         int mseconds = 0;
                         // Only pairs where both curves are loaded and visible count; the mark

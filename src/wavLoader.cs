@@ -13,7 +13,7 @@ namespace AudioCompareMerge
 	internal class wavLoader:IDisposable
 	{
         FileStream m_file;
-        uint       m_dataOffset;
+        internal uint m_dataOffset;
         int        m_blockAlign,
                    m_samplesCount,
                    m_frequency;
@@ -32,9 +32,9 @@ namespace AudioCompareMerge
         public bool ReadHeader()
         {
             byte[] buffer = new byte[1024];
-            // The header is read as one fixed 44-byte layout: "fmt " at 12 and "data" at 36. Only
-            // 40 bytes are read, so bytes 40..43 keep their zero initial value.
-            m_file.Read(buffer,0,40);
+            // The header is read from the first 1024 bytes: "fmt " at 12, then "data" after it and
+            // after any other chunks between them.
+            int read = m_file.Read(buffer,0,buffer.Length);
             if (buffer[0] == (byte)'R' &&
                 buffer[1] == (byte)'I' &&
                 buffer[2] == (byte)'F' &&
@@ -62,18 +62,25 @@ namespace AudioCompareMerge
                     {
                         return false;
                     }
-                    if (
-                        buffer[36] == 'd' &&
-                        buffer[37] == 'a' &&
-                        buffer[38] == 't' &&
-                        buffer[39] == 'a')
+                    // Chunks other than "data" (such as LIST) are skipped; each is padded to an even size.
+                    int data = 20 + (int)BitConverter.ToUInt32(buffer, 16);
+                    while (data + 8 <= read && System.Text.Encoding.ASCII.GetString(buffer, data, 4) != "data")
                     {
-                        uint size1 = BitConverter.ToUInt32(buffer,40);
-                        // Sample data is taken to start at byte 44 and run to end of file, so the
-                        // count is (file length - 44) / blockAlign; e.g. 88244 bytes with
-                        // blockAlign 4 gives 22050 samples.
-                        m_dataOffset = 44;
-                        m_samplesCount = (int)((m_file.Length - m_dataOffset) / m_blockAlign);
+                        data += 8 + (int)((BitConverter.ToUInt32(buffer, data + 4) + 1) & ~1u);
+                    }
+                    if (
+                        data + 8 <= read &&
+                        buffer[data] == 'd' &&
+                        buffer[data + 1] == 'a' &&
+                        buffer[data + 2] == 't' &&
+                        buffer[data + 3] == 'a')
+                    {
+                        uint size1 = BitConverter.ToUInt32(buffer,data + 4);
+                        // Sample data starts after the data chunk's 8-byte header and runs for its
+                        // size or to end of file, whichever comes first; e.g. 88200 bytes with
+                        // blockAlign 4 give 22050 samples.
+                        m_dataOffset = (uint)data + 8;
+                        m_samplesCount = (int)(Math.Min(size1, m_file.Length - m_dataOffset) / m_blockAlign);
                     }
                     else
                     {
@@ -138,15 +145,16 @@ namespace AudioCompareMerge
             }
             if (count > 0)
             {
-                // Positions are in frames, so the byte offset is 44 + position * blockAlign.
+                // Positions are in frames, so the byte offset is dataOffset + position * blockAlign.
                 m_file.Seek(m_dataOffset + position * m_blockAlign,SeekOrigin.Begin);
                 byte[] buffer = new byte[count * m_blockAlign];
                 int readed = m_file.Read(buffer,0,buffer.Length);
                 // Samples past end of file are left as 0. Only the first 16-bit value of each
                 // frame is decoded, so with several channels only the first channel is returned.
-                for (int i = 0; i < readed/m_blockAlign; i++)
+                // A 1-byte frame is 8-bit mono, unsigned, and is scaled to 16 bits.
+                for (int i = 0; i < readed/m_blockAlign && position + i < m_samplesCount; i++)
                 {
-                    values[cur] = BitConverter.ToInt16(buffer,i*m_blockAlign);
+                    values[cur] = m_blockAlign == 1 ? (buffer[i] - 128) << 8 : BitConverter.ToInt16(buffer,i*m_blockAlign);
                     cur++;
                 }
             }
@@ -157,6 +165,12 @@ namespace AudioCompareMerge
         /// </summary>
         public void CopyToStream(FileStream fs,long position,int count)
         {
+            // Negative positions are written as zero frames, as ReadSamples gives them.
+            for (; position < 0 && count > 0; position++, count--)
+            {
+                fs.Write(new byte[m_blockAlign], 0, m_blockAlign);
+            }
+            count = (int)Math.Min(count, m_samplesCount - position);
             m_file.Seek(m_dataOffset + position * m_blockAlign, SeekOrigin.Begin);
             byte[] buffer = new byte[1024 * m_blockAlign];
             int readed = buffer.Length;
@@ -179,8 +193,8 @@ namespace AudioCompareMerge
         public Bitmap CreatePreviewBitmap(Color color)
         {
             // Width is 16 columns per second of sound: samples * 16 / rate, e.g. 441000 samples at
-            // 44100 Hz give 160 pixels. The product can overflow int for very long files.
-            Bitmap bitmap = new Bitmap(m_samplesCount * 16 / m_frequency, 256, PixelFormat.Format24bppRgb);
+            // 44100 Hz give 160 pixels; at least one column for a sound shorter than that.
+            Bitmap bitmap = new Bitmap(Math.Max(1, (int)((long)m_samplesCount * 16 / m_frequency)), 256, PixelFormat.Format24bppRgb);
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
                 graphics.FillRectangle(Brushes.White, 0, 0, bitmap.Width, bitmap.Height);
@@ -205,9 +219,7 @@ namespace AudioCompareMerge
                 // Each column averages one sixteenth of a second of frames.
                 int readCount = m_frequency / 16;
 
-                // Reading starts at byte 0, so the header bytes go into the first column's
-                // average.
-                m_file.Seek(0, SeekOrigin.Begin);
+                m_file.Seek(m_dataOffset, SeekOrigin.Begin);
                 byte[] buffer = new byte[readCount * m_blockAlign];
                 using (Pen pen = new Pen(color))
                 {
@@ -217,10 +229,10 @@ namespace AudioCompareMerge
                         long value = 0;
                         for (int i = 0; i < readed / m_blockAlign; i++)
                         {
-                            value += Math.Abs(BitConverter.ToInt16(buffer, i * m_blockAlign));
+                            value += Math.Abs(m_blockAlign == 1 ? (buffer[i] - 128) << 8 : BitConverter.ToInt16(buffer, i * m_blockAlign));
                         }
-                        // A column with no full frame read divides by zero here.
-                        value /= (readed / m_blockAlign);
+                        // A column with no full frame read (an empty sound) stays 0.
+                        value /= Math.Max(1, readed / m_blockAlign);
                         graphics.DrawLine(pen, x, -value, x, value);
                     }
                 }

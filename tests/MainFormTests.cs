@@ -93,6 +93,11 @@ namespace AudioCompareMerge.Tests
                 this.m_form.m_trackVisible[1].Checked = false;
                 preview.DrawToBitmap(bitmap, preview.ClientRectangle);
                 Assert.NotEqual(Color.Red.ToArgb(), bitmap.GetPixel(10, preview.Height - 1).ToArgb());
+                this.m_form.m_trackVisible[1].Checked = true;
+                preview.m_samples[2] = preview.m_samples[0];
+                preview.m_samples[0] = null;
+                preview.DrawToBitmap(bitmap, preview.ClientRectangle);
+                Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(10, preview.Height - 1).ToArgb());
             }
         }
 
@@ -115,6 +120,15 @@ namespace AudioCompareMerge.Tests
             BitConverter.GetBytes(expected.Length - 8).CopyTo(expected, 4);
             BitConverter.GetBytes(expected.Length - 44).CopyTo(expected, 40);
             Assert.Equal(expected, File.ReadAllBytes(merged));
+            string chunks = WavLoaderTests.WriteWithChunks(Path.Combine(this.m_dir, "chunks.wav"), 8000, WavLoaderTests.Ramp(3000, 0));
+            this.m_form.Open(new string[] { chunks, this.File2 });
+            this.m_form.m_scrollBar.Value = 100;
+            this.m_form.SaveMerged(merged);
+            using (wavLoader loader = new wavLoader(merged))
+            {
+                Assert.True(loader.ReadHeader());
+                Assert.Equal(new int[] { 98, 99, 6550 }, loader.ReadSamples(98, 3));
+            }
         }
     }
 }
