@@ -68,12 +68,8 @@ namespace AudioCompareMerge
                     {
                         data += 8 + (int)((BitConverter.ToUInt32(buffer, data + 4) + 1) & ~1u);
                     }
-                    if (
-                        data + 8 <= read &&
-                        buffer[data] == 'd' &&
-                        buffer[data + 1] == 'a' &&
-                        buffer[data + 2] == 't' &&
-                        buffer[data + 3] == 'a')
+                    // The loop stops at "data" or past the bytes read.
+                    if (data + 8 <= read)
                     {
                         uint size1 = BitConverter.ToUInt32(buffer,data + 4);
                         // Sample data starts after the data chunk's 8-byte header and runs for its
@@ -151,14 +147,18 @@ namespace AudioCompareMerge
                 int readed = m_file.Read(buffer,0,buffer.Length);
                 // Samples past end of file are left as 0. Only the first 16-bit value of each
                 // frame is decoded, so with several channels only the first channel is returned.
-                // A 1-byte frame is 8-bit mono, unsigned, and is scaled to 16 bits.
                 for (int i = 0; i < readed/m_blockAlign && position + i < m_samplesCount; i++)
                 {
-                    values[cur] = m_blockAlign == 1 ? (buffer[i] - 128) << 8 : BitConverter.ToInt16(buffer,i*m_blockAlign);
+                    values[cur] = Sample(buffer, i);
                     cur++;
                 }
             }
             return values;
+        }
+        /// <summary>The first 16-bit value of frame i; a 1-byte frame is 8-bit mono, unsigned, and is scaled to 16 bits.</summary>
+        int Sample(byte[] buffer, int i)
+        {
+            return m_blockAlign == 1 ? (buffer[i] - 128) << 8 : BitConverter.ToInt16(buffer, i * m_blockAlign);
         }
         /// <summary>
         /// Copies whole frames in chunks of up to 1024, stopping early at end of file.
@@ -229,7 +229,7 @@ namespace AudioCompareMerge
                         long value = 0;
                         for (int i = 0; i < readed / m_blockAlign; i++)
                         {
-                            value += Math.Abs(m_blockAlign == 1 ? (buffer[i] - 128) << 8 : BitConverter.ToInt16(buffer, i * m_blockAlign));
+                            value += Math.Abs(Sample(buffer, i));
                         }
                         // A column with no full frame read (an empty sound) stays 0.
                         value /= Math.Max(1, readed / m_blockAlign);
