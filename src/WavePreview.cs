@@ -111,34 +111,34 @@ namespace AudioCompareMerge
                     // every other loaded curve is at least as long; column j is also the pixel x.
                     for (int j = 1; j < (m_samples[0] ?? m_samples[1] ?? m_samples[2]).Length; j++)
                     {
-                        int mseconds = 0;
+                        int difference = 0;
                         // Only pairs where both curves are loaded and visible count; the mark
                         // takes the largest of the pairwise differences.
                         if (m_samples[0] != null && m_samples[1] != null && m_visible[0] && m_visible[1])
                         {
-                            mseconds = Math.Max(mseconds, Math.Abs(m_samples[1][j] - m_samples[0][j]));
+                            difference = Math.Max(difference, Math.Abs(m_samples[1][j] - m_samples[0][j]));
                         }
                         //Отображение расхождения, если есть
                         if (m_samples[0] != null && m_samples[2] != null && m_visible[0] && m_visible[2])
                         {
-                            mseconds = Math.Max(mseconds, Math.Abs(m_samples[2][j] - m_samples[0][j]));
+                            difference = Math.Max(difference, Math.Abs(m_samples[2][j] - m_samples[0][j]));
                         }
                         if (m_samples[1] != null && m_samples[2] != null && m_visible[1] && m_visible[2])
                         {
-                            mseconds = Math.Max(mseconds, Math.Abs(m_samples[2][j] - m_samples[1][j]));
+                            difference = Math.Max(difference, Math.Abs(m_samples[2][j] - m_samples[1][j]));
                         }
-                        if (mseconds != 0)
+                        if (difference != 0)
                         {
                             // Each 64 units of sample difference give one pixel of mark height,
                             // rising from the bottom edge; e.g. a difference of 640 draws a
                             // 10-pixel line. Any nonzero difference below 64 is raised to 1 so it
                             // still shows.
-                            mseconds /= 64;
-                            if (mseconds == 0)
+                            difference /= 64;
+                            if (difference == 0)
                             {
-                                mseconds = 1;
+                                difference = 1;
                             }
-                            e.Graphics.DrawLine(Pens.Red, j, height - mseconds, j, height);
+                            e.Graphics.DrawLine(Pens.Red, j, height - difference, j, height);
                         }
                     }
                 }
