@@ -40,7 +40,6 @@ namespace AudioCompareMerge
                 buffer[2] == (byte)'F' &&
                 buffer[3] == (byte)'F')
             {
-                uint size = BitConverter.ToUInt32(buffer,4);
                 if (
                     buffer[8]  == (byte)'W' &&
                     buffer[9]  == (byte)'A' &&
@@ -52,7 +51,6 @@ namespace AudioCompareMerge
                         buffer[14] == (byte)'t' &&
                         buffer[15] == (byte)' ')
                     {
-                        uint subSize          = BitConverter.ToUInt32(buffer,16);
                         // Sample rate is at offset 24 and block align (bytes per frame over all
                         // channels) at 32.
                         m_frequency = (int)BitConverter.ToUInt32(buffer,24);
@@ -71,12 +69,12 @@ namespace AudioCompareMerge
                     // The loop stops at "data" or past the bytes read.
                     if (data + 8 <= read)
                     {
-                        uint size1 = BitConverter.ToUInt32(buffer,data + 4);
+                        uint dataSize = BitConverter.ToUInt32(buffer,data + 4);
                         // Sample data starts after the data chunk's 8-byte header and runs for its
                         // size or to end of file, whichever comes first; e.g. 88200 bytes with
                         // blockAlign 4 give 22050 samples.
                         m_dataOffset = (uint)data + 8;
-                        m_samplesCount = (int)(Math.Min(size1, m_file.Length - m_dataOffset) / m_blockAlign);
+                        m_samplesCount = (int)(Math.Min(dataSize, m_file.Length - m_dataOffset) / m_blockAlign);
                     }
                     else
                     {
