@@ -163,14 +163,15 @@ namespace AudioCompareMerge
         /// </summary>
         public void CopyToStream(FileStream fs,long position,int count)
         {
-            // Negative positions are written as zero frames, as ReadSamples gives them.
+            byte[] buffer = new byte[1024 * m_blockAlign];
+            // Negative positions are written as zero frames, as ReadSamples gives them, from the
+            // buffer before anything is read into it.
             for (; position < 0 && count > 0; position++, count--)
             {
-                fs.Write(new byte[m_blockAlign], 0, m_blockAlign);
+                fs.Write(buffer, 0, m_blockAlign);
             }
             count = (int)Math.Min(count, m_samplesCount - position);
             m_file.Seek(m_dataOffset + position * m_blockAlign, SeekOrigin.Begin);
-            byte[] buffer = new byte[1024 * m_blockAlign];
             int readed = buffer.Length;
             while (count > 0)
             {
